@@ -13,9 +13,14 @@ public class KSoUbifiTests : IClassFixture<AppServerFixture> {
         this.server = server;
     }
 
-    KSoUbifi Connect(string user) {
+    KSoUbifi Unlogged() {
         KSoUbifi client = new KSoUbifi();
         client.Set_Appserver(server.Address, AppServerFixture.Service);
+        return client;
+    }
+
+    KSoUbifi Connect(string user) {
+        KSoUbifi client = Unlogged();
         object dataOut;
         string error;
         Assert.Equal(0, client.ProgramLogin(new object[] { user }, out dataOut, out error));
@@ -24,8 +29,7 @@ public class KSoUbifiTests : IClassFixture<AppServerFixture> {
 
     [Fact]
     public void ProgramLoginLogsInAsTheUser() {
-        KSoUbifi client = new KSoUbifi();
-        client.Set_Appserver(server.Address, AppServerFixture.Service);
+        KSoUbifi client = Unlogged();
         object dataOut;
         string error;
         Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
@@ -35,8 +39,7 @@ public class KSoUbifiTests : IClassFixture<AppServerFixture> {
 
     [Fact]
     public void ProgramLoginReportsARefusedLoginAndAnUnreachableServerAsResults() {
-        KSoUbifi client = new KSoUbifi();
-        client.Set_Appserver(server.Address, AppServerFixture.Service);
+        KSoUbifi client = Unlogged();
         object dataOut;
         string error;
         Assert.Equal(1, client.ProgramLogin(new object[] { "" }, out dataOut, out error));
@@ -50,8 +53,7 @@ public class KSoUbifiTests : IClassFixture<AppServerFixture> {
 
     [Fact]
     public void AFaultFromTheServerReachesTheCallerAsCOMException() {
-        KSoUbifi client = new KSoUbifi();
-        client.Set_Appserver(server.Address, AppServerFixture.Service);
+        KSoUbifi client = Unlogged();
         COMException e = Assert.Throws<COMException>(() => client.GenerarRMT(new object[] { "x" }));
         Assert.Equal("GenerarRMT: the session has not logged in", e.Message);
     }

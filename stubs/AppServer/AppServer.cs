@@ -30,6 +30,7 @@ namespace KSoUbifiBD.AppServer {
         }
     }
 
+    // Without IncludeExceptionDetailInFaults, Mono replaces a FaultException's message with a general one.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServer : IKSoUbifiWCF {
         static readonly Dictionary<string, object> packets = new Dictionary<string, object>();
