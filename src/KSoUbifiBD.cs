@@ -60,9 +60,7 @@ namespace KSoUbifiBD {
         /// </summary>
         private void InicializaServer() {
             this.Set_Appserver(this.g_valueA, this.g_valueB);
-            // Only a result of 1 counts as a failed login here. ProgramLogin turns a dropped
-            // connection or a timeout into 0, so those cases pass this check and the caller's
-            // retry goes ahead.
+            // A result of 1 is a failed login: a refused one, a dropped connection or a timeout.
             if (this.ProgramLogin((object)this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) {
                 throw new COMException(this.g_Txterror);
             }
@@ -106,16 +104,9 @@ namespace KSoUbifiBD {
                     return resp;
                 }
 
-            } catch (TimeoutException) {
-                InicializaServer();
-                resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (resp == null) {
-                    return System.DBNull.Value;
-                } else {
-                    return resp;
-                }
-
+            } catch (TimeoutException te) {
+                // The server may have applied the changes already, so they are not sent again.
+                throw new COMException(te.GetType().FullName + Message);
             } catch (Exception e) {
                 throw new COMException(e.GetType().FullName + e.Message);
             }
@@ -278,11 +269,11 @@ namespace KSoUbifiBD {
             } catch (CommunicationException communicationEx) {
                 p_data_out = 0;
                 p_txtError = communicationEx.Message;
-                return 0;
+                return 1;
             } catch (TimeoutException te) {
                 p_data_out = 0;
                 p_txtError = te.Message;
-                return 0;
+                return 1;
             } catch (Exception e) {
                 throw new COMException(e.Message);
             }
@@ -432,16 +423,9 @@ namespace KSoUbifiBD {
                 pDataOUT = x;
 
                 return respuesta;
-            } catch (TimeoutException) {
-                InicializaServer();
-
-                object[] a = (object[])pDataIN;
-                object[] x;
-
-                int respuesta = com.EjecutarSQL(a, out x, out pStError);
-                pDataOUT = x;
-
-                return respuesta;
+            } catch (TimeoutException te) {
+                // The server may have run the statement already, so it is not sent again.
+                throw new COMException(te.GetType().FullName + "  " + Message);
             } catch (Exception e) {
                 throw new COMException(e.GetType().FullName + "  " + e.Message);
             }

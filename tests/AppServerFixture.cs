@@ -39,6 +39,11 @@ public sealed class AppServerFixture : IDisposable {
         if (WaitLine("AppServer open") == null) throw new InvalidOperationException("The stand-in server did not start");
     }
 
+    // Stops the server where it is, so that calls wait for an answer that does not come.
+    public void Pause() {
+        Process.Start("kill", "-STOP " + server.Id).WaitForExit();
+    }
+
     public void Kill() {
         server.Kill();
         server.WaitForExit();

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Text;
 using KSoUbifiBD;
 using Xunit;
@@ -13,14 +15,14 @@ public class KSoUbifiTests : IClassFixture<AppServerFixture> {
         this.server = server;
     }
 
-    KSoUbifi Unlogged() {
+    KSoUbifi Unlogged(AppServerFixture at = null) {
         KSoUbifi client = new KSoUbifi();
-        client.Set_Appserver(server.Address, AppServerFixture.Service);
+        client.Set_Appserver((at ?? server).Address, AppServerFixture.Service);
         return client;
     }
 
-    KSoUbifi Connect(string user) {
-        KSoUbifi client = Unlogged();
+    KSoUbifi Connect(string user, AppServerFixture at = null) {
+        KSoUbifi client = Unlogged(at);
         object dataOut;
         string error;
         Assert.Equal(0, client.ProgramLogin(new object[] { user }, out dataOut, out error));
@@ -46,7 +48,7 @@ public class KSoUbifiTests : IClassFixture<AppServerFixture> {
         Assert.Equal("ProgramLogin: a user is required", error);
 
         client.Set_Appserver("127.0.0.1:" + AppServerFixture.FreePort(), AppServerFixture.Service);
-        Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+        Assert.Equal(1, client.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
         Assert.Equal(0, dataOut);
         Assert.NotEmpty(error);
     }
@@ -166,5 +168,22 @@ public class KSoUbifiTests : IClassFixture<AppServerFixture> {
         string error;
         Assert.Equal(1, sql.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         Assert.NotNull(server.WaitLine("EjecutarSQL (again)"));
+    }
+
+    // A call that times out may have been carried out by the server already: changes are not sent again.
+    [Fact]
+    public void ATimedOutApplyUpdatesOrEjecutarSQLIsNotSentAgain() {
+        // A server of its own, since the stand-in takes no new session for a while after a client drops one.
+        using AppServerFixture slow = new AppServerFixture();
+        KSoUbifi updates = Connect("slow", slow), sql = Connect("slow", slow);
+        foreach (KSoUbifi client in new[] { updates, sql }) {
+            ((IContextChannel)typeof(KSoUbifi).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+        slow.Pause();
+        int errorCount;
+        Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("tarde", new byte[] { 1 }, 0, out errorCount, ref owner)).Message);
+        object dataOut;
+        string error;
+        Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error)).Message);
     }
 }
