@@ -49,8 +49,8 @@ namespace KSoUbifiBD {
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_appServer;
+        string g_service;
 
         /// <summary>
         /// Rebuilds the channel from the endpoint values saved by Set_Appserver and replays the
@@ -59,7 +59,7 @@ namespace KSoUbifiBD {
         /// least once before any retry path reaches here.
         /// </summary>
         private void InicializaServer() {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_appServer, this.g_service);
             // A result of 1 is a failed login: a refused one, a dropped connection or a timeout.
             if (this.ProgramLogin((object)this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) {
                 throw new COMException(this.g_Txterror);
@@ -67,8 +67,8 @@ namespace KSoUbifiBD {
         }
 
         public void Set_Appserver(String valueA, String valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_appServer = valueA;
+            g_service = valueB;
             // Each call creates a new channel, and later calls use that channel.
             this.com = new ServiceWrapper<ServiceReference.IKSoUbifiWCF>(valueA, valueB).Channel;
         }
