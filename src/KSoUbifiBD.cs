@@ -61,7 +61,7 @@ namespace KSoUbifiBD {
         private void InicializaServer() {
             this.Set_Appserver(this.g_appServer, this.g_service);
             // A result of 1 is a failed login: a refused one, a dropped connection or a timeout.
-            if (this.ProgramLogin((object)this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) {
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) {
                 throw new COMException(this.g_Txterror);
             }
         }
@@ -260,10 +260,9 @@ namespace KSoUbifiBD {
                 // This input is saved before the cast so that InicializaServer can replay the same
                 // login after a reconnect.
                 g_data_in = p_data_in;
-                object[] x1 = (object[])p_data_in;
-                int y = com.ProgramLogin(x1, out x, out p_txtError);
+                int respuesta = com.ProgramLogin((object[])p_data_in, out x, out p_txtError);
                 p_data_out = x;
-                return y;
+                return respuesta;
             } catch (FaultException faultEx) {
                 throw new COMException(faultEx.Message);
             } catch (CommunicationException communicationEx) {
@@ -370,9 +369,7 @@ namespace KSoUbifiBD {
             try {
                 object[] RMT = (object[])pDataIN;
 
-                int retorno = com.GenerarRMT(RMT);
-
-                return retorno;
+                return com.GenerarRMT(RMT);
 
             } catch (FaultException faultEx) {
                 throw new COMException(faultEx.Message);
